@@ -200,7 +200,7 @@ namespace DevToolsUnlocked
             if (name == "allskins" || name == "noskins")
             {
                 // Keep a copy: these replace the whole skin save.
-                SkinTools.Backup("before-" + name);
+                SkinTools.Backup("before-" + name, false);
             }
 
             if (command.Run == null) return false;

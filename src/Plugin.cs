@@ -76,7 +76,7 @@ namespace DevToolsUnlocked
             ControlsMenu.ProcessPending();
             ChatHistory.Update();
             Remote.Update();
-            if (_input != null && _input.OpenPanel.WasPressedThisFrame()) DevPanel.Toggle();
+            if (_input != null && _input.OpenPanel.WasPressedThisFrame() && !TypingGuard.KeyTypesText(_input.OpenPanel)) DevPanel.Toggle();
             DevPanel.Update();
             // Also called from LateUpdate, which runs after every script's Update, so this runs
             // last in the frame.
