@@ -46,8 +46,9 @@ public class RebindActionUI : MonoBehaviour
         if (rebindOverlay != null) rebindOverlay.SetActive(true);
     }
 
-    // The first key pressed while waiting becomes the binding.
-    private void Update()
+    // The first key pressed while waiting becomes the binding; applied after every Update, so that
+    // press does not also trigger the action (the sample keeps the action off while it listens).
+    private void LateUpdate()
     {
         if (!_waiting) return;
         KeyControl pressed = null;
