@@ -19,7 +19,7 @@ Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.Invariant
 World world = World.Build(asClient: args.Contains("--client"));
 Chainloader.Load(typeof(Plugin));
 Frame.Run();
-int chatShown = 0;
+int chatShown = 0, sentShown = 0;
 ShowNewChat();
 
 string line;
@@ -94,6 +94,7 @@ while ((line = Console.ReadLine()) != null)
 void ShowNewChat()
 {
     for (; chatShown < ChatManager.Lines.Count; chatShown++) Console.WriteLine("chat> " + ChatManager.Lines[chatShown]);
+    for (; sentShown < world.Server.SentToHost.Count; sentShown++) Console.WriteLine("to host> " + world.Server.SentToHost[sentShown]);
 }
 
 Key ParseKey(string name)
@@ -130,5 +131,6 @@ void Show()
     foreach (string chat in ChatManager.Lines.TakeLast(8)) Console.WriteLine("  " + chat);
     Console.WriteLine("[cursor " + Cursor.lockState + ", paused " + PauseManager.IsPaused + ", money $" + MoneyManager.Dollars + " / " + MoneyManager.Euros + " euro, island " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + "]");
     foreach (Player player in PlayerManager.Players)
-        Console.WriteLine("[" + player.SteamName + ": health " + player.Health + ", hunger " + player.Hunger + (player.GodMode ? ", god mode" : "") + (player.IsDead ? ", dead" : "") + ", at " + player.transform.position + "]");
+        Console.WriteLine("[" + player.SteamName + ": health " + player.Health + ", hunger " + player.Hunger + (player.GodMode ? ", god mode" : "") + (player.IsDead ? ", dead" : "") + ", at " + player.transform.position + ", kill scores shown " + player.KillScore.Shown.Count + "]");
+    Console.WriteLine("[spawned: " + string.Join(", ", world.Server.Spawned.Select(go => go.name + (go.GetComponent<Creature>() is { } c ? (c.IsDead ? " dead" : "") + (c.IsDrip ? " drip" : "") : ""))) + "]");
 }

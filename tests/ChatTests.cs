@@ -15,6 +15,7 @@ public class ChatTests : GameTest
         Say("/islands");
         Say("/help");
         Assert.DoesNotContain("hello", ChatHistory.All);
+        Assert.Single(ChatHistory.All, l => l == "/help");
 
         ChatManager.Instance.ToggleChat(true);
         Press(Key.UpArrow);
