@@ -107,8 +107,10 @@ GameObject Panel() => UnityEngine.Object.FindObjectsOfType<Canvas>().Select(c =>
 
 Button PanelButton(string text)
 {
-    Button button = Panel()?.GetComponentsInChildren<Button>()
-        .FirstOrDefault(b => b.GetComponentInChildren<TMP_Text>().text.Contains(text, StringComparison.OrdinalIgnoreCase));
+    Button[] buttons = Panel()?.GetComponentsInChildren<Button>() ?? [];
+    string Label(Button b) => b.GetComponentInChildren<TMP_Text>().text;
+    Button button = buttons.FirstOrDefault(b => Label(b).Equals(text, StringComparison.OrdinalIgnoreCase))
+        ?? buttons.FirstOrDefault(b => Label(b).Contains(text, StringComparison.OrdinalIgnoreCase));
     if (button == null) Console.WriteLine("(no panel button shows \"" + text + "\")");
     return button;
 }
