@@ -89,7 +89,7 @@ namespace DevToolsUnlocked
         /// Game command of the same name. GroupBy keeps ToDictionary from throwing on the
         /// duplicate.
         /// </summary>
-        static readonly Dictionary<string, CommandInfo> ByName = Game.Concat(Mod).GroupBy(c => c.Name).ToDictionary(g => g.Key, g => g.Last());
+        internal static readonly Dictionary<string, CommandInfo> ByName = Game.Concat(Mod).GroupBy(c => c.Name).ToDictionary(g => g.Key, g => g.Last());
 
         /// <summary>
         /// Game commands are always host-only. A null Run makes TryHandle return false, so the
@@ -236,8 +236,7 @@ namespace DevToolsUnlocked
 
             // A friend's spawn appears 2 units in front of their camera, otherwise in front of the
             // local camera.
-            Transform cam = Remote.Requester != null ? Remote.Requester.CamObject
-                : GameInfo.CurCamera != null ? GameInfo.CurCamera.transform : null;
+            Transform cam = AskerCamera();
             if (cam == null) return;
 
             Item spawned = UnityEngine.Object.Instantiate(prefab, cam.position + cam.forward * 2f, Quaternion.identity);
@@ -245,6 +244,10 @@ namespace DevToolsUnlocked
             if (dead) spawned.GetComponent<Creature>().ServerKillOnSpawn();
             Server.Instance.Spawn(spawned.gameObject);
         }
+
+        /// <summary>The camera of the friend whose request is running, else the local one.</summary>
+        internal static Transform AskerCamera() => Remote.Requester != null ? Remote.Requester.CamObject
+            : GameInfo.CurCamera != null ? GameInfo.CurCamera.transform : null;
 
         static void ShowKillScores()
         {

@@ -242,8 +242,7 @@ internal static class DevPanel
         int space = text.IndexOf(' ');
         if (!text.StartsWith("/") || space < 0) return;
         string name = text.Substring(1, space).Trim().ToLowerInvariant();
-        CommandInfo command = Commands.Game.Concat(Commands.Mod).LastOrDefault(c => c.Name == name);
-        if (command == null) return;
+        if (!Commands.ByName.TryGetValue(name, out CommandInfo command)) return;
 
         string typed = text.Substring(text.LastIndexOf(' ') + 1);
         string before = text.Substring(0, text.LastIndexOf(' ') + 1);

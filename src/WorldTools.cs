@@ -17,11 +17,13 @@ internal static class WorldTools
     private static Player Asker => Remote.Requester != null ? Remote.Requester : Player.LocalPlayer;
 
     /// <summary>
-    /// No name means the asker, "all" every player, anything else a SteamName in any case. Returns
-    /// null, after replying, when no player has that name.
+    /// The arguments, joined by spaces, name the players: none means the asker, "all" every player,
+    /// anything else a SteamName in any case. Returns null, after replying, when no player has that
+    /// name.
     /// </summary>
-    private static List<Player> Who(string name)
+    private static List<Player> Who(string[] args)
     {
+        string name = string.Join(" ", args);
         if (string.IsNullOrEmpty(name)) return Asker != null ? [Asker] : [];
         List<Player> players = PlayerManager.Players.Where(p => p != null).ToList();
         if (name.Equals("all", StringComparison.OrdinalIgnoreCase)) return players;
@@ -34,12 +36,12 @@ internal static class WorldTools
 
     private static void Usage(string name)
     {
-        Commands.Reply("Usage: " + Commands.Mod.Concat(Commands.Game).First(c => c.Name == name).Usage);
+        Commands.Reply("Usage: " + Commands.ByName[name].Usage);
     }
 
     public static void God(string[] args)
     {
-        List<Player> players = Who(string.Join(" ", args));
+        List<Player> players = Who(args);
         if (players == null) return;
         foreach (Player p in players) p.GodMode = !p.GodMode;
         List<Player> on = players.Where(p => p.GodMode).ToList();
@@ -49,7 +51,7 @@ internal static class WorldTools
 
     public static void Heal(string[] args)
     {
-        List<Player> players = Who(string.Join(" ", args));
+        List<Player> players = Who(args);
         if (players == null) return;
         foreach (Player p in players)
         {
@@ -76,7 +78,7 @@ internal static class WorldTools
     /// <summary>Players in god mode are spared, and the reply names them.</summary>
     private static void Harm(string[] args, string verb, Action<Player> harm, string detail)
     {
-        List<Player> players = Who(string.Join(" ", args));
+        List<Player> players = Who(args);
         if (players == null) return;
         List<Player> hit = players.Where(p => !p.GodMode).ToList();
         hit.ForEach(harm);
@@ -88,11 +90,10 @@ internal static class WorldTools
     public static void Bring(string[] args)
     {
         if (args.Length == 0) { Usage("bring"); return; }
-        List<Player> players = Who(string.Join(" ", args));
+        List<Player> players = Who(args);
         if (players == null) return;
         // Where /spawn puts things: 2 units in front of the asker's camera.
-        Transform cam = Remote.Requester != null ? Remote.Requester.CamObject
-            : GameInfo.CurCamera != null ? GameInfo.CurCamera.transform : null;
+        Transform cam = Commands.AskerCamera();
         if (cam == null) return;
         foreach (Player p in players) p.Teleport(cam.position + cam.forward * 2f);
         Commands.Reply("Brought " + Names(players) + ".");
@@ -101,7 +102,7 @@ internal static class WorldTools
     public static void GoTo(string[] args)
     {
         if (args.Length == 0) { Usage("goto"); return; }
-        List<Player> players = Who(string.Join(" ", args));
+        List<Player> players = Who(args);
         if (players == null || Asker == null) return;
         Asker.Teleport(players[0].transform.position + new Vector3(1f, 0f, 0f));
         Commands.Reply(Asker.SteamName + " went to " + players[0].SteamName + ".");
