@@ -30,7 +30,8 @@ while ((line = Console.ReadLine()) != null)
     switch (word)
     {
         case "key":
-            Keyboard.current.Press(ParseKey(rest));
+            Key pressed = ParseKey(rest);
+            if (pressed != Key.None) Keyboard.current.Press(pressed);
             break;
         case "chat":
             ChatManager.Instance.ToggleChat(true);
@@ -67,9 +68,11 @@ while ((line = Console.ReadLine()) != null)
             RebindActionUI keyboardSlot = world.ControlsMenu.GetComponentInChildren<DevToolsRow>(true)?.GetComponentsInChildren<RebindActionUI>(true)
                 .FirstOrDefault(ui => ui.ResolveActionAndBinding(out InputAction action, out int index) && action.bindings[index].groups == ModInput.KeyboardGroup);
             if (keyboardSlot == null) { Console.WriteLine("(open the Controls menu first: controls)"); break; }
+            Key newKey = ParseKey(rest);
+            if (newKey == Key.None) break;
             keyboardSlot.StartInteractiveRebind();
             Frame.Run();
-            Keyboard.current.Press(ParseKey(rest));
+            Keyboard.current.Press(newKey);
             Frame.Run();
             Console.WriteLine("Dev Tools Panel key: " + keyboardSlot.bindingText.text);
             break;
@@ -77,7 +80,8 @@ while ((line = Console.ReadLine()) != null)
             LocalizationSettings.SelectedLocale = Locale.CreateLocale(rest);
             break;
         case "wait":
-            for (float waited = 0; waited < float.Parse(rest); waited += 0.25f) Frame.Run(0.25f);
+            if (!float.TryParse(rest, out float seconds)) { Console.WriteLine("(wait takes a number of seconds)"); break; }
+            for (float waited = 0; waited < seconds; waited += 0.25f) Frame.Run(0.25f);
             break;
         default:
             // Typed into the game's chat box and sent, as a player does.
@@ -100,7 +104,9 @@ void ShowNewChat()
 Key ParseKey(string name)
 {
     string control = name.ToLowerInvariant() switch { "up" => "upArrow", "down" => "downArrow", _ => name };
-    return Keyboard.Find("<Keyboard>/" + control)?.keyCode ?? Key.None;
+    Key key = Keyboard.Find("<Keyboard>/" + control)?.keyCode ?? Key.None;
+    if (key == Key.None) Console.WriteLine("(no key called \"" + name + "\")");
+    return key;
 }
 
 GameObject Panel() => UnityEngine.Object.FindObjectsOfType<Canvas>().Select(c => c.gameObject).FirstOrDefault(go => go.name == "DevToolsUnlocked Panel");

@@ -191,10 +191,10 @@ namespace DevToolsUnlocked
                         .ToList(),
                 };
 
-                // Names look like "skins-yyyyMMdd-HHmmss-reason.json". The fixed-width timestamp
-                // makes name order match time order. Two backups with the same reason in the same
-                // second share one file.
-                string path = Path.Combine(BackupFolder, BackupPrefix + DateTime.Now.ToString("yyyyMMdd-HHmmss") + "-" + reason + ".json");
+                // Names look like "skins-yyyyMMdd-HHmmss-fff-reason.json". The fixed-width
+                // timestamp makes name order match time order, and its milliseconds keep two
+                // backups made in the same second apart.
+                string path = Path.Combine(BackupFolder, BackupPrefix + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + "-" + reason + ".json");
                 File.WriteAllText(path, JsonUtility.ToJson(data, true));
                 Plugin.Log.LogInfo("Skin backup: " + path);
                 if (announce) Commands.Reply("Skins backed up (" + Count(data) + " unlocked): " + Path.GetFileName(path));

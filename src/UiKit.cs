@@ -455,8 +455,10 @@ internal class DragResize : MonoBehaviour, IDragHandler
     {
         // The y delta is negated because dragging down reports a negative y and should make the
         // window taller. Vector2.Max clamps each axis to Min, so the size never drops below 860 by
-        // 520.
+        // 520. The position moves by the pivot's share of the change, so the top left corner stays.
         Vector2 size = Target.sizeDelta + new Vector2(e.delta.x, -e.delta.y) / Canvas.scaleFactor;
+        Vector2 before = Target.sizeDelta;
         Target.sizeDelta = Vector2.Max(size, Min);
+        Target.anchoredPosition += Vector2.Scale(Target.sizeDelta - before, new Vector2(Target.pivot.x, Target.pivot.y - 1));
     }
 }

@@ -81,6 +81,21 @@ public class PanelTests : GameTest
     }
 
     [Fact]
+    public void TheResizeGripMovesOnlyTheBottomRightCorner()
+    {
+        Press(Key.F8);
+        var grip = Panel.GetComponentsInChildren<UnityEngine.EventSystems.IDragHandler>().Cast<Component>().First(c => c.gameObject.name == "Resize");
+        var window = (RectTransform)grip.transform.parent;
+        var corners = new Vector3[4];
+        window.GetWorldCorners(corners);
+        Vector3 topLeft = corners[1];
+        ((UnityEngine.EventSystems.IDragHandler)grip).OnDrag(new(null) { delta = new Vector2(100, -50) });
+        window.GetWorldCorners(corners);
+        Assert.Equal(topLeft, corners[1]);
+        Assert.Equal(new Vector2(1200, 810), window.sizeDelta);
+    }
+
+    [Fact]
     public void AStarredLineIsBackAfterARestart()
     {
         Press(Key.F8);

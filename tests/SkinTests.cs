@@ -28,6 +28,8 @@ public class SkinTests : GameTest
         Say("/lockskin hat all");
         Assert.Empty(SkinTools.Owned(2));
         Assert.Single(SkinTools.Backups(), f => f.EndsWith("-before-lockskin.json"));
+        Say("/lockskin boat all");
+        Assert.Equal(2, SkinTools.Backups().Count(f => f.EndsWith("-before-lockskin.json")));
         Say("/unlockskin fishingrod 5");
         Assert.Equal("Fishing Rod: give an index from 1 to 4 (0 is the default skin), or \"all\".", Last);
         Say("/lockskin fishingrod");
@@ -40,12 +42,12 @@ public class SkinTests : GameTest
         Say("/restoreskins");
         Assert.Equal("No skin backups yet. /backupskins makes one.", Last);
         Say("/backupskins");
-        Assert.Matches(@"^Skins backed up \(3 unlocked\): skins-\d{8}-\d{6}-manual\.json$", Last);
+        Assert.Matches(@"^Skins backed up \(3 unlocked\): skins-\d{8}-\d{6}-\d{3}-manual\.json$", Last);
         Say("/unlockskin hat all");
         Thread.Sleep(1100);
 
         Say("/restoreskins");
-        Assert.Matches(@"^Skin backups \(newest first\): 1: \d{8}-\d{6}-manual. Type /restoreskins <number>.$", Last);
+        Assert.Matches(@"^Skin backups \(newest first\): 1: \d{8}-\d{6}-\d{3}-manual. Type /restoreskins <number>.$", Last);
         Say("/restoreskins 1");
         Assert.StartsWith("Restored 3 unlocked skins from skins-", Last);
         Assert.Equal<byte>([2], SkinTools.Owned(2));
