@@ -44,7 +44,7 @@ public class SkinTests : GameTest
         Say("/backupskins");
         Assert.Matches(@"^Skins backed up \(3 unlocked\): skins-\d{8}-\d{6}-\d{3}-manual\.json$", Last);
         Say("/unlockskin hat all");
-        Thread.Sleep(1100);
+        Thread.Sleep(10);
 
         Say("/restoreskins");
         Assert.Matches(@"^Skin backups \(newest first\): 1: \d{8}-\d{6}-\d{3}-manual. Type /restoreskins <number>.$", Last);
