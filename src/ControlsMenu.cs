@@ -240,7 +240,7 @@ namespace DevToolsUnlocked
                 // Reads the template binding before the action is swapped, so a controller slot
                 // gets the controller binding id.
                 bool gamepad = ui.ResolveActionAndBinding(out var action, out int index)
-                    && InputBinding.MaskByGroup("Controller").Matches(action.bindings[index]);
+                    && InputBinding.MaskByGroup(ModInput.ControllerGroup).Matches(action.bindings[index]);
 
                 // Writes the private m_Action and m_BindingId fields through reflection;
                 // UpdateBindingDisplay then redraws from the new values.
@@ -354,7 +354,7 @@ namespace DevToolsUnlocked
             return index < 0 ? target : clone[index];
         }
 
-        private static string LabelText() => Strings.Get("PanelRow");
+        private static string LabelText() => Strings.Get(Strings.PanelRow);
 
         // The labels' own localizers are disabled, so refresh their text when the language changes.
         private static void OnLanguageChanged()
