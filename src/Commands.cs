@@ -494,9 +494,7 @@ namespace DevToolsUnlocked
         public static string ForcedPrize()
         {
             // This handles a missing field and a value that isn't a byte.
-            if (!(CheatIndexField is FieldInfo) || !(CheatIndexField.GetValue(null) is byte)) return null;
-            byte index = (byte)CheatIndexField.GetValue(null);
-            if (index == 255) return null;
+            if (!(CheatIndexField?.GetValue(null) is byte index) || index == 255) return null;
             Item item = CheatItemField?.GetValue(null) as Item;
             SkinPreset preset = item != null ? item.SkinPreset : BoatManager.Boat != null ? BoatManager.Boat.SkinPreset : null;
             // This drops an index the preset no longer has.

@@ -78,7 +78,7 @@ namespace DevToolsUnlocked
             // changes are saved.
             if (change != InputActionChange.BoundControlsChanged) return;
             // The sender can be an InputAction, an InputActionMap or the asset itself.
-            InputActionMap map = (obj as InputAction) != null ? ((InputAction)obj).actionMap : obj as InputActionMap;
+            InputActionMap map = obj is InputAction action ? action.actionMap : obj as InputActionMap;
             if (map != _map && obj != _asset) return;
 
             string json = _asset.SaveBindingOverridesAsJson();

@@ -69,11 +69,9 @@ namespace DevToolsUnlocked
                 return true;
             }
 
-            Item item;
-            byte id;
             // A name made only of digits from 0 to 255 is an ID. "300" doesn't fit a byte, so it
             // is looked up as a name.
-            item = byte.TryParse(name, out id) ? GameInfo.IDToItem(id) : GameInfo.GetSpawnable(name);
+            Item item = byte.TryParse(name, out byte id) ? GameInfo.IDToItem(id) : GameInfo.GetSpawnable(name);
             if (item == null) { Commands.Reply("No item called \"" + name + "\". /items lists the names."); return false; }
             if (item.SkinPreset == null) { Commands.Reply(Commands.SafeName(item) + " has no skins."); return false; }
 
@@ -100,10 +98,9 @@ namespace DevToolsUnlocked
             string command = unlock ? "unlockskin" : "lockskin";
             if (args.Length < 2) { Commands.Reply("Usage: /" + command + " <item|boat> <index|all>"); return; }
 
-            Target target;
             // Every word but the last is the name: "/unlockskin golden rod 3" resolves "goldenrod"
             // with index 3.
-            if (!Resolve(string.Join("", args.Take(args.Length - 1)), out target)) return;
+            if (!Resolve(string.Join("", args.Take(args.Length - 1)), out Target target)) return;
 
             string spec = args[args.Length - 1].ToLowerInvariant();
             List<byte> indexes;
@@ -220,10 +217,9 @@ namespace DevToolsUnlocked
             List<string> backups = Backups();
             if (backups.Count == 0) { Commands.Reply("No skin backups yet. /backupskins makes one."); return; }
 
-            int index;
             // Numbers start at 1. Any number up to the count is accepted, though the list shows
             // only the 8 newest.
-            if (args.Length == 0 || !int.TryParse(args[0], out index) || index < 1 || index > backups.Count)
+            if (args.Length == 0 || !int.TryParse(args[0], out int index) || index < 1 || index > backups.Count)
             {
                 IEnumerable<string> list = backups.Take(8).Select((f, i) => (i + 1) + ": " + Path.GetFileNameWithoutExtension(f).Substring(BackupPrefix.Length));
                 Commands.Reply("Skin backups (newest first): " + string.Join(", ", list) + ". Type /restoreskins <number>.");

@@ -49,9 +49,8 @@ namespace DevToolsUnlocked
         public static string Get(string key, params object[] args)
         {
             EnsureSubscribed();
-            Dictionary<string, string> texts;
             // An unknown key is returned as it is.
-            if (!Table.TryGetValue(key, out texts)) return key;
+            if (!Table.TryGetValue(key, out Dictionary<string, string> texts)) return key;
 
             string code = CurrentCode();
             string text = null;
@@ -97,9 +96,7 @@ namespace DevToolsUnlocked
             if (_subscribed) return;
             try
             {
-                // The event is copied to a local first, so a handler removed meanwhile can't make
-                // the call fail.
-                LocalizationSettings.SelectedLocaleChanged += _ => { var h = LanguageChanged; if (h != null) h(); };
+                LocalizationSettings.SelectedLocaleChanged += _ => LanguageChanged?.Invoke();
                 _subscribed = true;
             }
             catch (Exception) { }
