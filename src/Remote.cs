@@ -89,10 +89,10 @@ namespace DevToolsUnlocked
                 return true;
             }
 
-            // "/spawn  shark 3" gives ["spawn", "shark", "3"]. A bare "/" gives no args and
+            // "/spawn  shark 3" gives ["spawn", "shark", "3"]. A bare "/" gives no parts and
             // command "", which is refused.
-            string[] args = message.Substring(1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            string command = args.Length > 0 ? args[0].ToLowerInvariant() : "";
+            string[] parts = message.Substring(1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            string command = parts.Length > 0 ? parts[0].ToLowerInvariant() : "";
             if (!Allowed.Contains(command))
             {
                 Announce(name + ": /" + command + " only works for the host.");

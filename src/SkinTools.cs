@@ -87,8 +87,8 @@ namespace DevToolsUnlocked
             SaveManager.LocalSaveObject save = LocalSave;
             if (save == null) return new HashSet<byte>();
             if (id == 255) return new HashSet<byte>(save.UnlockedBoatSkins);
-            SavedItemSkin save2 = save.UnlockedItemSkins.FirstOrDefault(s => s.ID == id);
-            return save2 != null ? new HashSet<byte>(save2.SkinsUnlocked) : new HashSet<byte>();
+            SavedItemSkin entry = save.UnlockedItemSkins.FirstOrDefault(s => s.ID == id);
+            return entry != null ? new HashSet<byte>(entry.SkinsUnlocked) : new HashSet<byte>();
         }
 
         // ------------------------------------------------------------------ unlock / lock
